@@ -1,0 +1,375 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace dralaNor.commonFunctions
+{
+    public class API_calls
+    {
+        private static byte[] iv = new byte[16];
+        
+        private static SHA256 SHA256 = SHA256.Create();
+
+        public static object API_call2_0auto_login(List<KeyValuePair<string, string>> values, List<KeyValuePair<string, string>> APIDetail)
+        {
+            object data = null;
+            List<string> url = APIDetail.Where(kvp => kvp.Key == "URL").Select(kvp => kvp.Value).ToList();
+            List<string> method_Type = APIDetail.Where(kvp => kvp.Key == "method_Type").Select(kvp => kvp.Value).ToList();
+            List<string> res_type = APIDetail.Where(kvp => kvp.Key == "res_type").Select(kvp => kvp.Value).ToList();
+            List<string> time_out = APIDetail.Where(kvp => kvp.Key == "time_out").Select(kvp => kvp.Value).ToList();
+
+            List<KeyValuePair<string, string>> header = new List<KeyValuePair<string, string>>();
+            if (values[0].Value != "")
+            {
+                
+                header = new List<KeyValuePair<string, string>>
+                {
+                    new KeyValuePair<string, string>("api_key", Constants.API_key),
+                    new KeyValuePair<string, string>("language", "english"),
+                    new KeyValuePair<string, string>("os", "Windows"),
+                    new KeyValuePair<string, string>("os_version", Constants.DeviceVersion.ToString()),
+                    new KeyValuePair<string, string>("app_version", Constants.BundleId),
+                    new KeyValuePair<string, string>("device_id", Constants.HardwareId),
+                    new KeyValuePair<string, string>("user_id", Constants.user_id),
+                    new KeyValuePair<string, string>("signature", functions.GetSignature())
+                };
+            }
+            else
+            {
+                header = new List<KeyValuePair<string, string>>
+                {
+                    new KeyValuePair<string, string>("api_key", Constants.API_key),
+                    new KeyValuePair<string, string>("language", "english"),
+                    new KeyValuePair<string, string>("os", "Windows"),
+                    new KeyValuePair<string, string>("os_version", Constants.DeviceVersion.ToString()),
+                    new KeyValuePair<string, string>("app_version", Constants.BundleId),
+                    new KeyValuePair<string, string>("device_id", Constants.HardwareId),
+                    new KeyValuePair<string, string>("signature", functions.GetSignature_AutoLogin())
+                };
+            }
+            
+            HttpClient httpClient = new HttpClient();
+            HttpRequestMessage httpContent;
+            if (method_Type[0].ToLower().Contains("post"))
+            {
+                httpContent = new HttpRequestMessage(HttpMethod.Post, url[0]);
+            }
+            else
+            {
+                httpContent = new HttpRequestMessage(HttpMethod.Get, url[0]);
+            }
+            httpClient.Timeout = new TimeSpan(0, Convert.ToInt16(time_out[0]), 0);
+            httpContent.Headers.ExpectContinue = false;
+            for (int i = 0; i < header.Count; i++)
+            {
+                httpContent.Headers.Add(header[i].Key, header[i].Value);
+            }
+            JObject json2 = new JObject();
+            foreach (var value in values)
+            {
+                json2.Add(value.Key, value.Value);
+            }
+            string encryptedData = Aesd.EncryptString(json2.ToString(), key, iv);
+            string escapedData = Uri.EscapeDataString(encryptedData);
+
+            List<KeyValuePair<string, string>> dicc = new List<KeyValuePair<string, string>>
+                {
+                    new KeyValuePair<string, string>("data", escapedData)
+                };
+
+            httpContent.Content = new FormUrlEncodedContent(dicc);
+            Task<HttpResponseMessage> response = httpClient.SendAsync(httpContent);
+
+
+            try
+            {
+                Task<string> feedbackString = response.Result.Content.ReadAsStringAsync();
+                JObject json3 = JObject.Parse(feedbackString.Result);
+                string data_old = (string)json3["data"];
+                JObject p_data = JObject.Parse(Aesd.DecryptString(data_old, key, iv));
+                data = JsonConvert.DeserializeObject(p_data.ToString());
+                if (data != null)
+                {
+                    
+                    return data;
+                }
+            }
+            catch (Exception)
+            {
+                
+            }
+            return data;
+        }
+
+
+
+        public static object API_call2_0(List<KeyValuePair<string, string>> values, List<KeyValuePair<string, string>> APIDetail)
+        {
+            object data = null;
+            List<string> url = APIDetail.Where(kvp => kvp.Key == "URL").Select(kvp => kvp.Value).ToList();
+            List<string> method_Type = APIDetail.Where(kvp => kvp.Key == "method_Type").Select(kvp => kvp.Value).ToList();
+            List<string> res_type = APIDetail.Where(kvp => kvp.Key == "res_type").Select(kvp => kvp.Value).ToList();
+            List<string> time_out = APIDetail.Where(kvp => kvp.Key == "time_out").Select(kvp => kvp.Value).ToList();
+
+            List<KeyValuePair<string, string>> header = new List<KeyValuePair<string, string>>();
+            header = new List<KeyValuePair<string, string>>
+                    {
+                        new KeyValuePair<string, string>("auth_key", Constants.auth_key),
+                        new KeyValuePair<string, string>("language", "english"),
+                        new KeyValuePair<string, string>("os", "Windows"),
+                        new KeyValuePair<string, string>("os_version", Constants.DeviceVersion.ToString()),
+                        new KeyValuePair<string, string>("app_version", Constants.BundleId),
+                        new KeyValuePair<string, string>("device_id", Constants.HardwareId),
+                        new KeyValuePair<string, string>("user_id", Constants.user_id),
+                        new KeyValuePair<string, string>("signature", functions.GetSignature())
+                    };
+
+
+            HttpClient httpClient = new HttpClient();
+            HttpRequestMessage httpContent;
+            if (method_Type[0].ToLower().Contains("post"))
+            {
+                httpContent = new HttpRequestMessage(HttpMethod.Post, url[0]);
+            }
+            else
+            {
+                httpContent = new HttpRequestMessage(HttpMethod.Get, url[0]);
+            }
+            httpClient.Timeout = new TimeSpan(0, Convert.ToInt16(time_out[0]), 0);
+            httpContent.Headers.ExpectContinue = false;
+            for (int i = 0; i < header.Count; i++)
+            {
+                httpContent.Headers.Add(header[i].Key, header[i].Value);
+            }
+            JObject json2 = new JObject();
+            foreach (var value in values)
+            {
+                json2.Add(value.Key, value.Value);
+            }
+            string encryptedData = Aesd.EncryptString(json2.ToString(), key, iv);
+            string escapedData = Uri.EscapeDataString(encryptedData);
+
+            List<KeyValuePair<string, string>> dicc = new List<KeyValuePair<string, string>>
+                {
+                    new KeyValuePair<string, string>("data", escapedData)
+                };
+
+            httpContent.Content = new FormUrlEncodedContent(dicc);
+            Task<HttpResponseMessage> response = httpClient.SendAsync(httpContent);
+
+
+            try
+            {
+                Task<string> feedbackString = response.Result.Content.ReadAsStringAsync();
+                JObject json3 = JObject.Parse(feedbackString.Result);
+                string data_old = (string)json3["data"];
+                JObject p_data = JObject.Parse(Aesd.DecryptString(data_old, key, iv));
+                data = JsonConvert.DeserializeObject(p_data.ToString());
+                if (data != null)
+                {
+                    return data;
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+            return data;
+        }
+
+        public static async Task<string> Send_file_server(string data)
+        {
+            using (HttpClient client = new HttpClient())
+            {
+                using (MultipartFormDataContent formData = new MultipartFormDataContent())
+                {
+                    StreamContent streamContent = new StreamContent(System.IO.File.OpenRead(data));
+                    formData.Add(streamContent, "file", "teldeZa_pdf.PDF");
+
+                    HttpResponseMessage response = await client.PostAsync(Constants.fileUploadUrl, formData);
+
+                    if (response.IsSuccessStatusCode)
+                    {
+                        Task<string> jsonString = response.Content.ReadAsStringAsync();
+                        JObject json = JObject.Parse(jsonString.Result);
+                        object feedback = JsonConvert.DeserializeObject(json.ToString());
+                        JObject json2 = JObject.Parse(feedback.ToString());
+                        string status = json2["status"].ToString();
+                        if (status == "1")
+                        {
+                            return  json2["fileUrl"].ToString();
+                        }
+                        else
+                        {
+                            Console.WriteLine("File uploaded successfully.");
+                        }
+                    }
+                    else
+                    {
+                        Console.WriteLine("Error uploading the file. Status code: " + response.StatusCode);
+                        return "";
+                    }
+                }
+            }
+            return "";
+        }
+
+        public static async Task auto_login()
+        {
+            object jSon_data = null;
+            if (await functions.isNetworkAvailable())
+            {
+                await Task.Run(() => { jSon_data = API_calls.login_api("",""); });
+                if (jSon_data != null)
+                {
+                    var okResponse = JObject.Parse(jSon_data.ToString());
+                    var message = okResponse["message"];
+                    var desc = message["desc"].ToString();
+                    var title = message["title"].ToString();
+                    var status = okResponse["status"].ToString();
+
+                    if (status == "1")
+                    {
+                        var data = okResponse["data"].ToArray();
+                        foreach (var d1 in data)
+                        {
+                            Constants.user_id = d1["user_id"].ToString();
+                            Constants.auth_key = d1["auth_key"].ToString();
+                            Properties.Settings.Default.user_id = Constants.user_id;
+                            Properties.Settings.Default.auth_key = Constants.auth_key;
+                            Properties.Settings.Default.Save();
+                        }
+                    }
+                }
+            }
+        }
+
+        public static object login_api(String email,String password)
+        {
+
+            String pass = password;
+            if (pass != "")
+            {
+                pass = functions.MD5Encrypt(password);
+            }
+
+            var _APIDetail = new List<KeyValuePair<string, string>>
+                {
+                    new KeyValuePair<string, string>("URL", Constants.MainUrl_2 + Constants.Signin_2),
+                    new KeyValuePair<string, string>("time_out", "1"),
+                    new KeyValuePair<string, string>("method_Type", HttpMethod.Post.ToString())
+                };
+            var _values = new List<KeyValuePair<string, string>>
+                    {
+                        new KeyValuePair<string, string>("email", email),
+                        new KeyValuePair<string, string>("password", pass),
+                        new KeyValuePair<string, string>("login_by", "teldeZa"),
+                        new KeyValuePair<string, string>("force_login", "0"),
+                        new KeyValuePair<string, string>("first_name", ""),
+                        new KeyValuePair<string, string>("last_name", "")
+                    };
+
+            return API_call2_0auto_login(_values, _APIDetail);
+        }
+
+        public static object logout_api()
+        {
+
+            var _APIDetail = new List<KeyValuePair<string, string>>
+                {
+                    new KeyValuePair<string, string>("URL", Constants.MainUrl_2 + Constants.device_unlink_2),
+                    new KeyValuePair<string, string>("time_out", "1"),
+                    new KeyValuePair<string, string>("method_Type", HttpMethod.Post.ToString())
+                };
+            var _values = new List<KeyValuePair<string, string>>();
+
+            return API_call2_0(_values, _APIDetail);
+        }
+
+        public static object Fax_prepare(String fax_num, String pageCount, String ob_id,String country_id)
+        {
+            var _APIDetail = new List<KeyValuePair<string, string>>
+                {
+                    new KeyValuePair<string, string>("URL", Constants.MainUrl_2 + Constants.fax_prepare_2),
+                    new KeyValuePair<string, string>("time_out", "1"),
+                    new KeyValuePair<string, string>("method_Type", HttpMethod.Post.ToString())
+                };
+            var _values = new List<KeyValuePair<string, string>>
+                    {
+                        new KeyValuePair<string, string>("fax_num", fax_num),
+                        new KeyValuePair<string, string>("pages", pageCount),
+                        new KeyValuePair<string, string>("ob_id", ob_id),
+                        new KeyValuePair<string, string>("country_id", country_id),
+                        new KeyValuePair<string, string>("attach_count", "1"),
+                    };
+
+            return API_call2_0(_values, _APIDetail);
+        }
+
+        public static async Task<System.Net.HttpStatusCode> Upload_fileAsync(string url, string data)
+        {
+            using (HttpClient client = new HttpClient())
+            {
+                using (MultipartFormDataContent formData = new MultipartFormDataContent())
+                {
+                    StreamContent streamContent = new StreamContent(System.IO.File.OpenRead(data));
+                    streamContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/pdf");
+                    formData.Add(streamContent, "file1", "TeldeZaMainPDF.pdf");
+
+                    HttpResponseMessage response = await client.PutAsync(url, formData);
+                    return response.StatusCode;
+                }
+            }
+            
+        }
+        public static object Send_Fax(String fax_num, String pageCount, String ob_id, String country_id,String sender_name,String recipient_name,String Fax_localID, String required_credit, String payment_by)
+        {
+            var _APIDetail = new List<KeyValuePair<string, string>>
+                {
+                    new KeyValuePair<string, string>("URL", Constants.MainUrl_2 + Constants.fax_send),
+                    new KeyValuePair<string, string>("time_out", "1"),
+                    new KeyValuePair<string, string>("method_Type", HttpMethod.Post.ToString())
+                };
+            var _values = new List<KeyValuePair<string, string>>
+                    {
+                        new KeyValuePair<string, string>("country_id", country_id),
+                        new KeyValuePair<string, string>("local_fax_id", Fax_localID),
+                        new KeyValuePair<string, string>("num_pages", pageCount),
+                        new KeyValuePair<string, string>("num_attachment", "1"),
+                        new KeyValuePair<string, string>("fax_num", fax_num),
+                        new KeyValuePair<string, string>("file1", "TeldeZaMainPDF.pdf"),
+                        new KeyValuePair<string, string>("ob_id", ob_id),
+                        new KeyValuePair<string, string>("recipient_name", recipient_name),
+                        new KeyValuePair<string, string>("required_credit", required_credit),
+                        new KeyValuePair<string, string>("payment_by",payment_by),
+                        new KeyValuePair<string, string>("sender_name", sender_name),
+                        };
+
+            return API_call2_0(_values, _APIDetail);
+        }
+
+        public static object Fax_status(String ob_id)
+        {
+            var _APIDetail = new List<KeyValuePair<string, string>>
+                {
+                    new KeyValuePair<string, string>("URL", Constants.MainUrl_2 + Constants.fax_status_get),
+                    new KeyValuePair<string, string>("time_out", "1"),
+                    new KeyValuePair<string, string>("method_Type", HttpMethod.Post.ToString())
+                };
+            var _values = new List<KeyValuePair<string, string>>
+                    {
+                        new KeyValuePair<string, string>("ob_id", ob_id),
+                    };
+
+            return API_call2_0(_values, _APIDetail);
+        }
+
+        private static byte[] key = SHA256.ComputeHash(Encoding.ASCII.GetBytes(Constants.API_key));
+    }
+}
