@@ -31,6 +31,20 @@ namespace dralaNor.Views
             UpdatePagination();
         }
 
+        private void ListScanners()
+        {
+            DeviceManager deviceManager = new DeviceManager();
+            for (int i = 1; i <= deviceManager.DeviceInfos.Count; i++)
+            {
+                DeviceInfo info = deviceManager.DeviceInfos[i];
+                if (info.Type == WiaDeviceType.ScannerDeviceType)
+                {
+                    deviceInfos.Add(info);
+                    ScannerComboBox.Items.Add(info.Properties["Name"].get_Value().ToString());
+                }
+            }
+        }
+
         private void StartScanning()
         {
             if (ScannerComboBox.SelectedIndex < 0 || ScannerComboBox.SelectedIndex >= deviceInfos.Count)

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
 using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -124,6 +127,20 @@ namespace dralaNor.commonFunctions
             {
                 Constants.isLogin = false;
             }
+        }
+
+        /// <summary>
+        /// Loads each image from a copy of its file's bytes, so that the files can be deleted
+        /// while the images are in use.
+        /// </summary>
+        public static List<Image> ConvertPathsToImages(List<string> paths)
+        {
+            List<Image> images = new List<Image>();
+            foreach (string path in paths)
+            {
+                images.Add(Image.FromStream(new MemoryStream(File.ReadAllBytes(path))));
+            }
+            return images;
         }
 
         public static async Task<Boolean> isNetworkAvailable()
