@@ -39,7 +39,7 @@ namespace dralaNor
             }
             catch (Exception)
             {
-                // Off Windows there is no WinRT type to ask; the saved DeviceVersion stays.
+                // Off Windows there is no WinRT type to ask; Constants.DeviceVersion keeps its default.
             }
 
             string apiUrl = Environment.GetEnvironmentVariable("TELDEZA_API_URL");
