@@ -135,11 +135,6 @@ namespace Stubs
             serving.Start();
         }
 
-        public void Stop()
-        {
-            listener.Close();
-        }
-
         private void Handle(HttpListenerContext context)
         {
             HttpListenerRequest request = context.Request;
