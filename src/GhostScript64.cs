@@ -21,43 +21,39 @@ namespace dralaNor
 
             public static void CallAPI(String[] args)
             {
-                try
+                lock (resourceLock)
                 {
-                    lock (resourceLock)
+                    IntPtr gsInstance;
+                    NativeMethods.CreateAPIInstance(out gsInstance, IntPtr.Zero);
+
+                    IntPtr[] argsPtr = new IntPtr[args.Length];
+                    for (int i = 0; i < argsPtr.Length; i++)
                     {
-                        IntPtr gsInstance;
-                        NativeMethods.CreateAPIInstance(out gsInstance, IntPtr.Zero);
+                        argsPtr[i] = NativeMethods.NativeUtf8FromString(args[i]);
+                    }
 
-                        IntPtr[] argsPtr = new IntPtr[args.Length];
-                        for (int i = 0; i < argsPtr.Length; i++)
+                    try
+                    {
+                        // Must run before InitAPI so the interpreter reads the argument
+                        // buffers as UTF-8.
+                        NativeMethods.SetEncoding(gsInstance, (int)GSEncodings.GS_ARG_ENCODING_UTF8);
+                        int res = NativeMethods.InitAPI(gsInstance, args.Length, argsPtr);
+
+                        if (res < 0)
                         {
-                            argsPtr[i] = NativeMethods.NativeUtf8FromString(args[i]);
-                        }
-
-                        try
-                        {
-                            // Must run before InitAPI so the interpreter reads the argument
-                            // buffers as UTF-8.
-                            NativeMethods.SetEncoding(gsInstance, (int)GSEncodings.GS_ARG_ENCODING_UTF8);
-                            int res = NativeMethods.InitAPI(gsInstance, args.Length, argsPtr);
-
-                            if (res < 0)
-                            {
-                                throw new ExternalException("Ghostscript conversion error", res);
-                            }
-                        }
-                        finally
-                        {
-                            for (int i = 0; i < argsPtr.Length; i++)
-                            {
-                                Marshal.FreeHGlobal(argsPtr[i]);
-                            }
-
-                            Cleanup(gsInstance);
+                            throw new ExternalException("Ghostscript conversion error", res);
                         }
                     }
+                    finally
+                    {
+                        for (int i = 0; i < argsPtr.Length; i++)
+                        {
+                            Marshal.FreeHGlobal(argsPtr[i]);
+                        }
+
+                        Cleanup(gsInstance);
+                    }
                 }
-                catch { }
             }
 
            

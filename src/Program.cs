@@ -1,7 +1,8 @@
 /*
  * The start. Started with a file (the print job that the fax printer hands over), it converts the
  * job to TeldeZaMainPDF.pdf in a working folder of its own and opens the fax wizard when the user
- * is already signed in, else the login form. Started with no file, it opens the scan screen.
+ * is already signed in, else the login form; a job that Ghostscript can't convert is reported and
+ * the program ends. Started with no file, it opens the scan screen.
  */
 using System;
 using System.IO;
@@ -55,7 +56,15 @@ namespace dralaNor
                 return;
             }
 
-            ConvertPrintJob(args[0]);
+            try
+            {
+                ConvertPrintJob(args[0]);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("The print job could not be converted to PDF: " + ex.Message, Constants.App_name, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             if (Constants.isLogin)
@@ -70,7 +79,8 @@ namespace dralaNor
         }
 
         /// <summary>
-        /// Writes the print job as TeldeZaMainPDF.pdf in the working folder.
+        /// Writes the print job as TeldeZaMainPDF.pdf in the working folder; throws when Ghostscript
+        /// can't.
         /// </summary>
         public static void ConvertPrintJob(string printJobPath)
         {

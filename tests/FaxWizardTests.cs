@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using dralaNor;
 using dralaNor.Properties;
 using dralaNor.Views;
@@ -18,10 +19,14 @@ namespace teldeZa.Tests
         [Fact]
         public void PrintJobBecomesTheWizardsPdf()
         {
+            string notAJob = Path.Combine(TestApp.Folder, "notajob.ps");
+            File.WriteAllText(notAJob, "hello, this is not a print job\n");
+            Exception error = Record.Exception(() => Program.ConvertPrintJob(notAJob));
             File.Delete(Program.MainPdfPath);
 
             Program.ConvertPrintJob(TestApp.PrintJob);
 
+            Assert.IsType<ExternalException>(error);
             Assert.Equal(2, FaxWizard_new.PageCount(Program.MainPdfPath));
         }
 

@@ -2,6 +2,7 @@ using System;
 using dralaNor;
 using dralaNor.commonFunctions;
 using dralaNor.Properties;
+using dralaNor.Views;
 using Xunit;
 
 namespace teldeZa.Tests
@@ -42,11 +43,21 @@ namespace teldeZa.Tests
         [InlineData("", "secret123", "Please enter Email and Password.")]
         [InlineData("demo@example.com", "", "Please enter Email and Password.")]
         [InlineData("demo-at-example.com", "secret123", "Please enter valid teldeZa Email.")]
+        [InlineData("mail demo@example.com", "secret123", "Please enter valid teldeZa Email.")]
         public void FieldsAreCheckedBeforeTheServiceIsAsked(string email, string password, string message)
         {
             TestApp.SubmitLogin(email, password);
 
             Assert.Equal(message, TestApp.Answer("OK"));
+        }
+
+        [Fact]
+        public void AddressWithCapitalsSignsIn()
+        {
+            TestApp.SubmitLogin("Demo@Example.com", "secret123");
+
+            Assert.Equal("You have successfully logged in to your teldeZa account.", TestApp.Answer("OK"));
+            TestApp.Find<FaxWizard_new>();
         }
 
         [Fact]

@@ -77,11 +77,14 @@ namespace dralaNor.Views
 
                 image.SaveFile(imagePath);
                 ShowPage(currentPageIndex);
-                isRetake = false;
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Scanning failed: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                isRetake = false;
             }
         }
 
@@ -152,8 +155,8 @@ namespace dralaNor.Views
                 scannedPagesPaths.Clear();
                 currentLabel.Text = totalPages.Text = scannedPagesPaths.Count().ToString();
 
-                UpdatePagination();
                 currentPageIndex = -1;
+                UpdatePagination();
                 isRetake = false;
             }
             catch (Exception ex)

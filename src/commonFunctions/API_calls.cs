@@ -104,6 +104,10 @@ namespace dralaNor.commonFunctions
             {
                 
             }
+            finally
+            {
+                httpClient.Dispose();
+            }
             return data;
         }
 
@@ -179,6 +183,10 @@ namespace dralaNor.commonFunctions
             catch (Exception)
             {
 
+            }
+            finally
+            {
+                httpClient.Dispose();
             }
             return data;
         }

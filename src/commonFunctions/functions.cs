@@ -96,11 +96,14 @@ namespace dralaNor.commonFunctions
             {
                 string id = "";
                 ManagementObjectCollection moc = null;
-                ManagementObjectSearcher mbs = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Processor");
-                moc = mbs.Get();
-                foreach (ManagementObject MGToutput in mbs.Get())
+                using (ManagementObjectSearcher mbs = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Processor"))
+                using (moc = mbs.Get())
                 {
-                    id = MGToutput["ProcessorId"].ToString();
+                    foreach (ManagementObject MGToutput in moc)
+                    {
+                        id = MGToutput["ProcessorId"].ToString();
+                        MGToutput.Dispose();
+                    }
                 }
 
                 Constants.BundleId = System.Windows.Forms.Application.ProductVersion;

@@ -136,16 +136,19 @@ namespace dralaNor.commonFunctions
 
         /// <summary>
         /// One handler serves both boxes by checking the sender's Name; a box is cleared only while
-        /// it still holds exactly its placeholder text, and the email box turns black so typed text
-        /// stands apart from the gray hint.
+        /// it still holds exactly its placeholder text, and the email box turns black on focus so
+        /// typed text stands apart from the gray it has while empty.
         /// </summary>
         public void RemoveText(object sender, EventArgs e)
         {
             Control ctrl = (Control)sender;
-            if (ctrl.Name == "emailtextBox" && emailtextBox.Text == "E-mail")
+            if (ctrl.Name == "emailtextBox")
             {
                 emailtextBox.ForeColor = Color.Black;
-                emailtextBox.Text = "";
+                if (emailtextBox.Text == "E-mail")
+                {
+                    emailtextBox.Text = "";
+                }
             }
             if (ctrl.Name == "txtPassword" && txtPassword.Text.ToString() == "Enter your password")
             {
@@ -263,8 +266,8 @@ namespace dralaNor.commonFunctions
 
         private bool IsValidEmail(string email)
         {
-            string pattern = @"[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?";
-            return Regex.IsMatch(email, pattern);
+            string pattern = @"^[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?$";
+            return Regex.IsMatch(email, pattern, RegexOptions.IgnoreCase);
         }
         private void teldeZaLoginForm_Load_1(object sender, EventArgs e)
         {
