@@ -90,8 +90,8 @@ namespace dralaNor.Views
                             dralaNor.Properties.Settings.Default.Save();
 
 
-                            logger.ApplicatioLog("loginbutton_Click", "$ Login success");
-                            logger.ApplicatioLog("loginbutton_Click", "User Email Id : " + Constants.Login_Email);
+                            logger.ApplicationLog("loginbutton_Click", "$ Login success");
+                            logger.ApplicationLog("loginbutton_Click", "User Email Id : " + Constants.Login_Email);
 
                             NavigationHelper.Navigate("FaxWizard");
                         }

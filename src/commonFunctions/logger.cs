@@ -11,7 +11,7 @@ namespace dralaNor.commonFunctions
     {
         private static readonly object logLock = new object();
 
-        public static void ApplicatioLog(string source, string message)
+        public static void ApplicationLog(string source, string message)
         {
             lock (logLock)
             {

@@ -269,7 +269,7 @@ namespace dralaNor.commonFunctions
             string pattern = @"^[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?$";
             return Regex.IsMatch(email, pattern, RegexOptions.IgnoreCase);
         }
-        private void teldeZaLoginForm_Load_1(object sender, EventArgs e)
+        private void teldeZaLoginForm_Load(object sender, EventArgs e)
         {
             // Load runs before the form is first displayed; Show, Activate and SetForegroundWindow
             // together bring the window in front of other applications when it opens.
@@ -527,7 +527,7 @@ namespace dralaNor.commonFunctions
             this.Name = "teldeZaLoginForm";
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "teldeZa - Print to Fax";
-            this.Load += new EventHandler(this.teldeZaLoginForm_Load_1);
+            this.Load += new EventHandler(this.teldeZaLoginForm_Load);
             this.panel1.ResumeLayout(false);
             this.panel1.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
