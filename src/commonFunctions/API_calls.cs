@@ -21,10 +21,9 @@ namespace dralaNor.commonFunctions
             object data = null;
             List<string> url = APIDetail.Where(kvp => kvp.Key == "URL").Select(kvp => kvp.Value).ToList();
             List<string> method_Type = APIDetail.Where(kvp => kvp.Key == "method_Type").Select(kvp => kvp.Value).ToList();
-            List<string> res_type = APIDetail.Where(kvp => kvp.Key == "res_type").Select(kvp => kvp.Value).ToList();
             List<string> time_out = APIDetail.Where(kvp => kvp.Key == "time_out").Select(kvp => kvp.Value).ToList();
 
-            List<KeyValuePair<string, string>> header = new List<KeyValuePair<string, string>>();
+            List<KeyValuePair<string, string>> header;
             if (values[0].Value != "")
             {
                 
@@ -55,45 +54,45 @@ namespace dralaNor.commonFunctions
             }
             
             HttpClient httpClient = new HttpClient();
-            HttpRequestMessage httpContent;
+            HttpRequestMessage request;
             if (method_Type[0].ToLower().Contains("post"))
             {
-                httpContent = new HttpRequestMessage(HttpMethod.Post, url[0]);
+                request = new HttpRequestMessage(HttpMethod.Post, url[0]);
             }
             else
             {
-                httpContent = new HttpRequestMessage(HttpMethod.Get, url[0]);
+                request = new HttpRequestMessage(HttpMethod.Get, url[0]);
             }
             httpClient.Timeout = new TimeSpan(0, Convert.ToInt16(time_out[0]), 0);
-            httpContent.Headers.ExpectContinue = false;
+            request.Headers.ExpectContinue = false;
             for (int i = 0; i < header.Count; i++)
             {
-                httpContent.Headers.Add(header[i].Key, header[i].Value);
+                request.Headers.Add(header[i].Key, header[i].Value);
             }
-            JObject json2 = new JObject();
+            JObject payload = new JObject();
             foreach (var value in values)
             {
-                json2.Add(value.Key, value.Value);
+                payload.Add(value.Key, value.Value);
             }
-            string encryptedData = Aesd.EncryptString(json2.ToString(), key, iv);
+            string encryptedData = Aesd.EncryptString(payload.ToString(), key, iv);
             string escapedData = Uri.EscapeDataString(encryptedData);
 
-            List<KeyValuePair<string, string>> dicc = new List<KeyValuePair<string, string>>
+            List<KeyValuePair<string, string>> formFields = new List<KeyValuePair<string, string>>
                 {
                     new KeyValuePair<string, string>("data", escapedData)
                 };
 
-            httpContent.Content = new FormUrlEncodedContent(dicc);
-            Task<HttpResponseMessage> response = httpClient.SendAsync(httpContent);
+            request.Content = new FormUrlEncodedContent(formFields);
+            Task<HttpResponseMessage> response = httpClient.SendAsync(request);
 
 
             try
             {
                 Task<string> feedbackString = response.Result.Content.ReadAsStringAsync();
-                JObject json3 = JObject.Parse(feedbackString.Result);
-                string data_old = (string)json3["data"];
-                JObject p_data = JObject.Parse(Aesd.DecryptString(data_old, key, iv));
-                data = JsonConvert.DeserializeObject(p_data.ToString());
+                JObject reply = JObject.Parse(feedbackString.Result);
+                string encryptedReply = (string)reply["data"];
+                JObject decryptedReply = JObject.Parse(Aesd.DecryptString(encryptedReply, key, iv));
+                data = JsonConvert.DeserializeObject(decryptedReply.ToString());
                 if (data != null)
                 {
                     
@@ -118,11 +117,9 @@ namespace dralaNor.commonFunctions
             object data = null;
             List<string> url = APIDetail.Where(kvp => kvp.Key == "URL").Select(kvp => kvp.Value).ToList();
             List<string> method_Type = APIDetail.Where(kvp => kvp.Key == "method_Type").Select(kvp => kvp.Value).ToList();
-            List<string> res_type = APIDetail.Where(kvp => kvp.Key == "res_type").Select(kvp => kvp.Value).ToList();
             List<string> time_out = APIDetail.Where(kvp => kvp.Key == "time_out").Select(kvp => kvp.Value).ToList();
 
-            List<KeyValuePair<string, string>> header = new List<KeyValuePair<string, string>>();
-            header = new List<KeyValuePair<string, string>>
+            List<KeyValuePair<string, string>> header = new List<KeyValuePair<string, string>>
                     {
                         new KeyValuePair<string, string>("auth_key", Constants.auth_key),
                         new KeyValuePair<string, string>("language", "english"),
@@ -136,45 +133,45 @@ namespace dralaNor.commonFunctions
 
 
             HttpClient httpClient = new HttpClient();
-            HttpRequestMessage httpContent;
+            HttpRequestMessage request;
             if (method_Type[0].ToLower().Contains("post"))
             {
-                httpContent = new HttpRequestMessage(HttpMethod.Post, url[0]);
+                request = new HttpRequestMessage(HttpMethod.Post, url[0]);
             }
             else
             {
-                httpContent = new HttpRequestMessage(HttpMethod.Get, url[0]);
+                request = new HttpRequestMessage(HttpMethod.Get, url[0]);
             }
             httpClient.Timeout = new TimeSpan(0, Convert.ToInt16(time_out[0]), 0);
-            httpContent.Headers.ExpectContinue = false;
+            request.Headers.ExpectContinue = false;
             for (int i = 0; i < header.Count; i++)
             {
-                httpContent.Headers.Add(header[i].Key, header[i].Value);
+                request.Headers.Add(header[i].Key, header[i].Value);
             }
-            JObject json2 = new JObject();
+            JObject payload = new JObject();
             foreach (var value in values)
             {
-                json2.Add(value.Key, value.Value);
+                payload.Add(value.Key, value.Value);
             }
-            string encryptedData = Aesd.EncryptString(json2.ToString(), key, iv);
+            string encryptedData = Aesd.EncryptString(payload.ToString(), key, iv);
             string escapedData = Uri.EscapeDataString(encryptedData);
 
-            List<KeyValuePair<string, string>> dicc = new List<KeyValuePair<string, string>>
+            List<KeyValuePair<string, string>> formFields = new List<KeyValuePair<string, string>>
                 {
                     new KeyValuePair<string, string>("data", escapedData)
                 };
 
-            httpContent.Content = new FormUrlEncodedContent(dicc);
-            Task<HttpResponseMessage> response = httpClient.SendAsync(httpContent);
+            request.Content = new FormUrlEncodedContent(formFields);
+            Task<HttpResponseMessage> response = httpClient.SendAsync(request);
 
 
             try
             {
                 Task<string> feedbackString = response.Result.Content.ReadAsStringAsync();
-                JObject json3 = JObject.Parse(feedbackString.Result);
-                string data_old = (string)json3["data"];
-                JObject p_data = JObject.Parse(Aesd.DecryptString(data_old, key, iv));
-                data = JsonConvert.DeserializeObject(p_data.ToString());
+                JObject reply = JObject.Parse(feedbackString.Result);
+                string encryptedReply = (string)reply["data"];
+                JObject decryptedReply = JObject.Parse(Aesd.DecryptString(encryptedReply, key, iv));
+                data = JsonConvert.DeserializeObject(decryptedReply.ToString());
                 if (data != null)
                 {
                     return data;
@@ -191,13 +188,13 @@ namespace dralaNor.commonFunctions
             return data;
         }
 
-        public static async Task<string> Send_file_server(string data)
+        public static async Task<string> Send_file_server(string filePath)
         {
             using (HttpClient client = new HttpClient())
             {
                 using (MultipartFormDataContent formData = new MultipartFormDataContent())
                 {
-                    StreamContent streamContent = new StreamContent(System.IO.File.OpenRead(data));
+                    StreamContent streamContent = new StreamContent(System.IO.File.OpenRead(filePath));
                     formData.Add(streamContent, "file", "teldeZa_pdf.PDF");
 
                     HttpResponseMessage response = await client.PostAsync(Constants.fileUploadUrl, formData);
@@ -205,13 +202,11 @@ namespace dralaNor.commonFunctions
                     if (response.IsSuccessStatusCode)
                     {
                         Task<string> jsonString = response.Content.ReadAsStringAsync();
-                        JObject json = JObject.Parse(jsonString.Result);
-                        object feedback = JsonConvert.DeserializeObject(json.ToString());
-                        JObject json2 = JObject.Parse(feedback.ToString());
-                        string status = json2["status"].ToString();
+                        JObject reply = JObject.Parse(jsonString.Result);
+                        string status = reply["status"].ToString();
                         if (status == "1")
                         {
-                            return  json2["fileUrl"].ToString();
+                            return  reply["fileUrl"].ToString();
                         }
                         else
                         {
@@ -320,13 +315,13 @@ namespace dralaNor.commonFunctions
             return API_call2_0(_values, _APIDetail);
         }
 
-        public static async Task<System.Net.HttpStatusCode> Upload_fileAsync(string url, string data)
+        public static async Task<System.Net.HttpStatusCode> Upload_fileAsync(string url, string filePath)
         {
             using (HttpClient client = new HttpClient())
             {
                 using (MultipartFormDataContent formData = new MultipartFormDataContent())
                 {
-                    StreamContent streamContent = new StreamContent(System.IO.File.OpenRead(data));
+                    StreamContent streamContent = new StreamContent(System.IO.File.OpenRead(filePath));
                     streamContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/pdf");
                     formData.Add(streamContent, "file1", "TeldeZaMainPDF.pdf");
 
