@@ -259,7 +259,7 @@ namespace dralaNor.commonFunctions
             String pass = password;
             if (pass != "")
             {
-                pass = functions.MD5Encrypt(password);
+                pass = functions.MD5Hash(password);
             }
 
             var _APIDetail = new List<KeyValuePair<string, string>>

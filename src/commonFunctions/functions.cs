@@ -16,20 +16,16 @@ namespace dralaNor.commonFunctions
         /*API call Signature*/
         public static string GetSignature()
         {
-            String signature = "";
-            signature = Constants.API_key + Constants.HardwareId + Constants.user_id;
-            return Sha256Encrypt(signature);
+            return HmacSha256(Constants.API_key + Constants.HardwareId + Constants.user_id);
         }
 
         /*API call Signature*/
         public static string GetSignature_AutoLogin()
         {
-            String signature = "";
-            signature = Constants.API_key + Constants.HardwareId;
-            return Sha256Encrypt(signature);
+            return HmacSha256(Constants.API_key + Constants.HardwareId);
         }
 
-        public static string Sha256Encrypt(string value)
+        public static string HmacSha256(string value)
         {
             ASCIIEncoding encoding = new ASCIIEncoding();
             byte[] keyByte = encoding.GetBytes(Constants.API_key);
@@ -42,7 +38,7 @@ namespace dralaNor.commonFunctions
             }
         }
 
-        public static string MD5Encrypt(string value)
+        public static string MD5Hash(string value)
         {
             using (MD5 md5 = MD5.Create())
             {
@@ -61,19 +57,19 @@ namespace dralaNor.commonFunctions
         public static void GetWindowsOS_WINRT()
         {
             // get AnalyticsInfo type
-            Type type = Type.GetType("Windows.System.Profile.AnalyticsInfo, Windows, ContentType=WindowsRuntime");
+            Type analyticsInfoType = Type.GetType("Windows.System.Profile.AnalyticsInfo, Windows, ContentType=WindowsRuntime");
 
             // get AnalyticsVersionInfo type
-            Type type2 = Type.GetType("Windows.System.Profile.AnalyticsVersionInfo, Windows, ContentType=WindowsRuntime"); ;
+            Type analyticsVersionInfoType = Type.GetType("Windows.System.Profile.AnalyticsVersionInfo, Windows, ContentType=WindowsRuntime");
 
 
             // get VersionInfo property
-            PropertyInfo prop = type.GetRuntimeProperty("VersionInfo");
-            object versionInfo = prop.GetValue(null);
+            PropertyInfo versionInfoProperty = analyticsInfoType.GetRuntimeProperty("VersionInfo");
+            object versionInfo = versionInfoProperty.GetValue(null);
 
             // get DeviceFamilyVersion property
-            PropertyInfo prop2 = type2.GetRuntimeProperty("DeviceFamilyVersion");
-            object versionString = prop2.GetValue(versionInfo);
+            PropertyInfo deviceFamilyVersionProperty = analyticsVersionInfoType.GetRuntimeProperty("DeviceFamilyVersion");
+            object versionString = deviceFamilyVersionProperty.GetValue(versionInfo);
 
             // parse version string to a number
             long version;
@@ -95,14 +91,13 @@ namespace dralaNor.commonFunctions
             try
             {
                 string id = "";
-                ManagementObjectCollection moc = null;
-                using (ManagementObjectSearcher mbs = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Processor"))
-                using (moc = mbs.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Processor"))
+                using (ManagementObjectCollection processors = searcher.Get())
                 {
-                    foreach (ManagementObject MGToutput in moc)
+                    foreach (ManagementObject processor in processors)
                     {
-                        id = MGToutput["ProcessorId"].ToString();
-                        MGToutput.Dispose();
+                        id = processor["ProcessorId"].ToString();
+                        processor.Dispose();
                     }
                 }
 

@@ -210,7 +210,7 @@ namespace Stubs
         {
             string deviceId = headers["device_id"] ?? "";
             string userId = headers["user_id"];
-            bool signed = headers["signature"] == functions.Sha256Encrypt(Constants.API_key + deviceId + (userId ?? ""));
+            bool signed = headers["signature"] == functions.HmacSha256(Constants.API_key + deviceId + (userId ?? ""));
             if (path == Constants.Signin_2)
             {
                 return headers["api_key"] == Constants.API_key && signed
@@ -264,7 +264,7 @@ namespace Stubs
             else
             {
                 account = FindAccount(email);
-                if (account == null || functions.MD5Encrypt(account.Password) != password)
+                if (account == null || functions.MD5Hash(account.Password) != password)
                 {
                     return Answer("0", "Login failed", "The email or password is incorrect.");
                 }
