@@ -35,7 +35,7 @@ namespace dralaNor
         public static string HardwareId = "";
 
 
-        public static string BundleId = "1.0";
+        public static string AppVersion = "1.0";
 
         public static Version DeviceVersion = new Version("10.0.15063.413");
 

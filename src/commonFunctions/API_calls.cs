@@ -33,7 +33,7 @@ namespace dralaNor.commonFunctions
                     new KeyValuePair<string, string>("language", "english"),
                     new KeyValuePair<string, string>("os", "Windows"),
                     new KeyValuePair<string, string>("os_version", Constants.DeviceVersion.ToString()),
-                    new KeyValuePair<string, string>("app_version", Constants.BundleId),
+                    new KeyValuePair<string, string>("app_version", Constants.AppVersion),
                     new KeyValuePair<string, string>("device_id", Constants.HardwareId),
                     new KeyValuePair<string, string>("user_id", Constants.user_id),
                     new KeyValuePair<string, string>("signature", functions.GetSignature())
@@ -47,7 +47,7 @@ namespace dralaNor.commonFunctions
                     new KeyValuePair<string, string>("language", "english"),
                     new KeyValuePair<string, string>("os", "Windows"),
                     new KeyValuePair<string, string>("os_version", Constants.DeviceVersion.ToString()),
-                    new KeyValuePair<string, string>("app_version", Constants.BundleId),
+                    new KeyValuePair<string, string>("app_version", Constants.AppVersion),
                     new KeyValuePair<string, string>("device_id", Constants.HardwareId),
                     new KeyValuePair<string, string>("signature", functions.GetSignature_AutoLogin())
                 };
@@ -125,7 +125,7 @@ namespace dralaNor.commonFunctions
                         new KeyValuePair<string, string>("language", "english"),
                         new KeyValuePair<string, string>("os", "Windows"),
                         new KeyValuePair<string, string>("os_version", Constants.DeviceVersion.ToString()),
-                        new KeyValuePair<string, string>("app_version", Constants.BundleId),
+                        new KeyValuePair<string, string>("app_version", Constants.AppVersion),
                         new KeyValuePair<string, string>("device_id", Constants.HardwareId),
                         new KeyValuePair<string, string>("user_id", Constants.user_id),
                         new KeyValuePair<string, string>("signature", functions.GetSignature())

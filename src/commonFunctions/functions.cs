@@ -101,7 +101,7 @@ namespace dralaNor.commonFunctions
                     }
                 }
 
-                Constants.BundleId = System.Windows.Forms.Application.ProductVersion;
+                Constants.AppVersion = System.Windows.Forms.Application.ProductVersion;
                 return id;
 
             }
