@@ -48,8 +48,8 @@ namespace dralaNor.Views
                 {
                     // The lambda runs on a thread-pool thread and writes the captured json
                     // variable. Awaiting it returns to the UI thread, so the message boxes and
-                    // navigation below run there. If no network is reported, json stays null and
-                    // the handler ends without a message.
+                    // navigation below run there. If no network is reported, the check says so,
+                    // json stays null and the handler ends.
                     await Task.Run(async () =>
                     {
                         if (await commonFunctions.functions.isNetworkAvailable())
@@ -64,15 +64,15 @@ namespace dralaNor.Views
 
                         JObject jsonData = JObject.Parse(json.ToString());
                         JToken message = jsonData["message"];
-                        string Body = message["desc"].ToString();
-                        string Title = message["title"].ToString();
-                        string Status = jsonData["status"].ToString();
+                        string body = message["desc"].ToString();
+                        string title = message["title"].ToString();
+                        string status = jsonData["status"].ToString();
                         // Status is compared as text; any value other than "1" or "0" leaves the
                         // settings unchanged.
-                        if (Status == "1")
+                        if (status == "1")
                         {
-                            Body = "You have successfully logged in to your teldeZa account.";
-                            MessageBox.Show(Body, Title, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            body = "You have successfully logged in to your teldeZa account.";
+                            MessageBox.Show(body, title, MessageBoxButtons.OK, MessageBoxIcon.Information);
                             // Each entry in data overwrites the same fields, so with several
                             // entries the last one's user_id and auth_key are kept.
                             foreach (JToken item in jsonData["data"].ToArray())
@@ -95,11 +95,11 @@ namespace dralaNor.Views
 
                             NavigationHelper.Navigate("FaxWizard");
                         }
-                        else if (Status == "0")
+                        else if (status == "0")
                         {
                             // The stored user_id and auth_key are left as they were; only the
                             // logged-in flag is cleared and saved.
-                            MessageBox.Show(Body, Title, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            MessageBox.Show(body, title, MessageBoxButtons.OK, MessageBoxIcon.Information);
                             Constants.isLogin = false;
                             dralaNor.Properties.Settings.Default.isLogin = Constants.isLogin;
                             dralaNor.Properties.Settings.Default.Save();

@@ -150,7 +150,7 @@ namespace dralaNor.commonFunctions
                     emailtextBox.Text = "";
                 }
             }
-            if (ctrl.Name == "txtPassword" && txtPassword.Text.ToString() == "Enter your password")
+            if (ctrl.Name == "txtPassword" && txtPassword.Text == "Enter your password")
             {
                 txtPassword.Text = "";
             }
@@ -167,7 +167,7 @@ namespace dralaNor.commonFunctions
             {
                 emailtextBox.ForeColor = Color.Gray;
             }
-            if (ctrl.Name == "txtPassword" && string.IsNullOrWhiteSpace(txtPassword.Text.ToString()))
+            if (ctrl.Name == "txtPassword" && string.IsNullOrWhiteSpace(txtPassword.Text))
             {
                 txtPassword.UseSystemPasswordChar = true;
             }
@@ -189,8 +189,8 @@ namespace dralaNor.commonFunctions
                 if (IsValidEmail(email))
                 {
                     // The network check and login call run on a thread-pool task so the window
-                    // stays responsive; if the network is unavailable json stays null and no
-                    // message appears.
+                    // stays responsive; if the network is unavailable the check says so and json
+                    // stays null.
                     await Task.Run(async () =>
                     {
                         bool network = await functions.isNetworkAvailable();
@@ -307,18 +307,18 @@ namespace dralaNor.commonFunctions
             // The option form gets its own message loop through Application.Run on a new thread,
             // so it keeps running after this form closes; the using block disposes it when that
             // loop ends.
-            Thread loginForm = new Thread(() => // Create new thread
+            Thread optionFormThread = new Thread(() => // Create new thread
             {
                 // Create and run the new form
-                using (OptionForm newFormInstance = new OptionForm())
+                using (OptionForm optionForm = new OptionForm())
                 {
-                    newFormInstance.TopMost = true;
-                    newFormInstance.TopLevel = true;
-                    newFormInstance.BringToFront();
-                    System.Windows.Forms.Application.Run(newFormInstance);
+                    optionForm.TopMost = true;
+                    optionForm.TopLevel = true;
+                    optionForm.BringToFront();
+                    System.Windows.Forms.Application.Run(optionForm);
                 }
             });
-            loginForm.Start(); // Start the new form
+            optionFormThread.Start(); // Start the new form
             Close();
         }
 
