@@ -153,7 +153,7 @@ namespace dralaNor.Views
                 }
 
                 scannedPagesPaths.Clear();
-                currentLabel.Text = totalPages.Text = scannedPagesPaths.Count().ToString();
+                currentLabel.Text = totalPages.Text = scannedPagesPaths.Count.ToString();
 
                 currentPageIndex = -1;
                 UpdatePagination();

@@ -225,25 +225,25 @@ namespace dralaNor.commonFunctions
 
         public static async Task auto_login()
         {
-            object jSon_data = null;
+            object json = null;
             if (await functions.isNetworkAvailable())
             {
-                await Task.Run(() => { jSon_data = API_calls.login_api("",""); });
-                if (jSon_data != null)
+                await Task.Run(() => { json = API_calls.login_api("",""); });
+                if (json != null)
                 {
-                    var okResponse = JObject.Parse(jSon_data.ToString());
-                    var message = okResponse["message"];
+                    var reply = JObject.Parse(json.ToString());
+                    var message = reply["message"];
                     var desc = message["desc"].ToString();
                     var title = message["title"].ToString();
-                    var status = okResponse["status"].ToString();
+                    var status = reply["status"].ToString();
 
                     if (status == "1")
                     {
-                        var data = okResponse["data"].ToArray();
-                        foreach (var d1 in data)
+                        var data = reply["data"].ToArray();
+                        foreach (var item in data)
                         {
-                            Constants.user_id = d1["user_id"].ToString();
-                            Constants.auth_key = d1["auth_key"].ToString();
+                            Constants.user_id = item["user_id"].ToString();
+                            Constants.auth_key = item["auth_key"].ToString();
                             Properties.Settings.Default.user_id = Constants.user_id;
                             Properties.Settings.Default.auth_key = Constants.auth_key;
                             Properties.Settings.Default.Save();

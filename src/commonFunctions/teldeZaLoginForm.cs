@@ -219,8 +219,8 @@ namespace dralaNor.commonFunctions
 
                             // Each data entry overwrites Constants and saves settings in turn, so
                             // with several entries the last one's user_id and auth_key remain.
-                            JToken[] data_getlogin = json_object["data"].ToArray();
-                            foreach (var item in data_getlogin)
+                            JToken[] loginData = json_object["data"].ToArray();
+                            foreach (var item in loginData)
                             {
                                 Constants.user_id = item["user_id"].ToString();
                                 Constants.auth_key = item["auth_key"].ToString();
